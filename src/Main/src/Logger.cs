@@ -1,6 +1,7 @@
 using BepInEx;
 using System;
 using UnityEngine;
+using static soldavex.ModSdk.Logging;
 
 namespace soldavex.ValheimMods
 {
