@@ -107,7 +107,7 @@ namespace soldavex.ValheimMods
         static int waitFrames = -1;
 
         [HarmonyPatch(typeof(TombStone), "OnTakeAllSuccess")]
-        static class On_Take_All_Success_Patch
+        static class OnTakeAllSuccess_Patch
         {
             static void Postfix(TombStone __instance)
             {
