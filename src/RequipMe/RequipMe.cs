@@ -187,10 +187,10 @@ namespace soldavex.ValheimMods
 
             if (TryGetBackpack(inventory, out ItemDrop.ItemData backpack))
                 equip.Add(backpack);
-            var mEquippedItem = player.GetInventory().GetItem(megingjord);
-            if (mEquippedItem != null)
+            var megingjordItem = player.GetInventory().GetItem(megingjord);
+            if (megingjordItem != null)
             {
-                equip.Add(mEquippedItem);
+                equip.Add(megingjordItem);
             }
             equipables = all.FindAll(x => x.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Ammo);
             if (equipables.Count > 0)
