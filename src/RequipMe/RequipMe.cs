@@ -130,7 +130,7 @@ namespace soldavex.ValheimMods
                 }
                 if (player == Player.m_localPlayer && !__result)
                 {
-                    Log.Debug($"EasyFit failed");
+                    Log.Debug("EasyFit failed");
 
                     var emptySlots = player.GetInventory().GetEmptySlots();
                     var container = __instance.m_container;
@@ -157,14 +157,14 @@ namespace soldavex.ValheimMods
                         Log.Debug($"Allowing encumbered equip. Returning {__result}");
                         return;
                     }
-                    Log.Debug($"Checking allowed carry weight");
+                    Log.Debug("Checking allowed carry weight");
                     var adjustedMaxCarry = player.GetMaxCarryWeight();
                     var containerMegingjord = container.GetInventory().GetItem(megingjord);
                     var playerMegingjord = player.GetInventory().GetItem(megingjord);
                     if(containerMegingjord != null ||
                         (playerMegingjord != null && !player.GetInventory().GetEquippedItems().Contains(playerMegingjord)))
                     {
-                        Log.Debug($"Recalculating max player carry weight including Megingjord");
+                        Log.Debug("Recalculating max player carry weight including Megingjord");
                         adjustedMaxCarry += 150;
                     }
                     if (player.GetInventory().GetTotalWeight() + container.GetInventory().GetTotalWeight() <= adjustedMaxCarry)
