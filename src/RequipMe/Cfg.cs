@@ -13,7 +13,7 @@ namespace soldavex.ValheimMods
         internal static KeyCode[] modifiers = new KeyCode[] { KeyCode.LeftAlt };
         internal static DelegatedConfigEntry<bool> dropInventory = null;
         internal static DelegatedConfigEntry<bool> allowEncumbered = null;
-        internal static DelegatedConfigEntry < BepInEx.Configuration.KeyboardShortcut > equipKey = null;
+        internal static DelegatedConfigEntry<KeyboardShortcut> equipKey = null;
         internal static KeyboardShortcut equipKeyDefault = new KeyboardShortcut(KeyCode.Z, modifiers);
         internal static DelegatedConfigEntry<LogLevels> debugLevel = null;
         internal static DelegatedConfigEntry<bool> useSkill = null;
